@@ -43,7 +43,7 @@ namespace BusinessObjects.Bridges.Plugin.CWM.Relational.OWB.UniverseBuilderInter
 
             m_tActionType = tActionType.UnknownAction;
             m_szActiveConnection = "";
-            m_szActiveConnectionType = DsConnectionType.dsSQLConnection;
+            m_eActiveConnectionType = DsConnectionType.dsSQLConnection;
             m_bReplaceExistingUniverse = false;
             // Saving is automatic unless the caller turns it off, which makes
             // getSaveUniverseOption return "AUTO".
@@ -207,12 +207,12 @@ namespace BusinessObjects.Bridges.Plugin.CWM.Relational.OWB.UniverseBuilderInter
         {
             get
             {
-                return m_szActiveConnectionType;
+                return m_eActiveConnectionType;
             }
 
             set
             {
-                m_szActiveConnectionType = value;
+                m_eActiveConnectionType = value;
             }
         }
 
@@ -352,7 +352,7 @@ namespace BusinessObjects.Bridges.Plugin.CWM.Relational.OWB.UniverseBuilderInter
         private string m_szUniverseName;
 
         private string m_szActiveConnection;
-        private DsConnectionType m_szActiveConnectionType;
+        private DsConnectionType m_eActiveConnectionType;
         private bool m_bReplaceExistingUniverse;
         private bool m_bSaveUniverseAutomatically;
         private PathConfiguration m_PathConfiguration;
