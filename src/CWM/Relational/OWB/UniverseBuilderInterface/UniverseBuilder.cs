@@ -30,7 +30,7 @@ namespace BusinessObjects.Bridges.Plugin.CWM.Relational.OWB.UniverseBuilderInter
         {
             get
             {
-                return m_iActiveProperties;
+                return m_ActiveProperties;
             }
 
         }
@@ -61,7 +61,7 @@ namespace BusinessObjects.Bridges.Plugin.CWM.Relational.OWB.UniverseBuilderInter
 
         public UniverseBuilder(PathConfiguration awConfiguration)
         {
-            m_iActiveProperties = new BuildProperties(awConfiguration);
+            m_ActiveProperties = new BuildProperties(awConfiguration);
             m_CWMTreeDataObject = new TreeDataObject();
             m_BOTreeDataObject = new TreeDataObject();
         }
@@ -317,7 +317,7 @@ namespace BusinessObjects.Bridges.Plugin.CWM.Relational.OWB.UniverseBuilderInter
 
         #region "private Data"
 
-        private BuildProperties m_iActiveProperties;
+        private BuildProperties m_ActiveProperties;
         private TreeDataObject m_CWMTreeDataObject;
         private TreeDataObject m_BOTreeDataObject;
 
