@@ -27,17 +27,17 @@ namespace BusinessObjects.Bridges.Plugin.CWM.Relational.OWB.UniverseBuilderInter
             Custom,
         }
 
-        public BuildProperties(PathConfiguration awConfiguration)
+        public BuildProperties(PathConfiguration oConfiguration)
         {
-            m_PathConfiguration = awConfiguration;
+            m_PathConfiguration = oConfiguration;
 
             m_szCWMFile = "";
             m_szDefaultXMLFileSourceFolder = "";
             // The parameter file always defaults to param.xml in the parameter folder, joined with
             // a backslash.
-            m_szParameterFile = awConfiguration.ParamFilesPath + @"\param.xml";
+            m_szParameterFile = oConfiguration.ParamFilesPath + @"\param.xml";
             m_szReferenceFile = "";
-            m_szTracesDirectory = awConfiguration.LogFilesPath;
+            m_szTracesDirectory = oConfiguration.LogFilesPath;
             m_szActiveDatabase = "";
             m_szUniverseName = "";
 

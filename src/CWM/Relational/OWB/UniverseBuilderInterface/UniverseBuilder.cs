@@ -59,9 +59,9 @@ namespace BusinessObjects.Bridges.Plugin.CWM.Relational.OWB.UniverseBuilderInter
 
         #region "Public methods"
 
-        public UniverseBuilder(PathConfiguration awConfiguration)
+        public UniverseBuilder(PathConfiguration oConfiguration)
         {
-            m_ActiveProperties = new BuildProperties(awConfiguration);
+            m_ActiveProperties = new BuildProperties(oConfiguration);
             m_CWMTreeDataObject = new TreeDataObject();
             m_BOTreeDataObject = new TreeDataObject();
         }
