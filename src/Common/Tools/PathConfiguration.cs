@@ -98,8 +98,7 @@ namespace BusinessObjects.Bridges.Plugin.Common.Tools
         public PathConfiguration()
         {
             /* compute the curent assembly path and depending on it compute other configuration values */
-            char directorySeparator = Path.DirectorySeparatorChar;
-            String directorySeparatorString = String.Format("{0}", directorySeparator);
+            String directorySeparatorString = Path.DirectorySeparatorChar.ToString();
 
 			/* normalize the assembly path to be independent on the opearating system */
             String assemblyPath = Assembly.GetExecutingAssembly().Location;
